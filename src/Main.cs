@@ -369,7 +369,7 @@ namespace glocomSkypePlugin {
                             // The "tel:" scheme prefix is removed so that only the number is
                             // reported.
                             pstnNumber = pstnNumber.Replace("tel:", "");
-                            pstnNumber.Trim();
+                            pstnNumber = pstnNumber.Trim();
                             string phoneType = "";
                             if (cnEdpt.Type == ContactEndpointType.WorkPhone)
                                 phoneType = "Work Phone";
