@@ -130,9 +130,9 @@ namespace glocomSkypePlugin {
         public static void setSkypeStatusChangedEvent() {
             try {
                 if (lyncClient != null && lyncClient.State == ClientState.SignedIn) {
-                    // This handler is attached again on every call. The same delegate is added
-                    // without first being removed, so each extra call adds another notification
-                    // per change.
+                    // The handler is removed before it is added, so a handler already attached by
+                    // initLyncClient or an earlier call is not attached twice.
+                    lyncClient.Self.Contact.ContactInformationChanged -= new EventHandler<ContactInformationChangedEventArgs>(selfContactInformationChanged);
                     lyncClient.Self.Contact.ContactInformationChanged += new EventHandler<ContactInformationChangedEventArgs>(selfContactInformationChanged);
                 }
             }
@@ -265,6 +265,7 @@ namespace glocomSkypePlugin {
                         lyncClient.Self.Contact.ContactInformationChanged -= new EventHandler<ContactInformationChangedEventArgs>(selfContactInformationChanged);
 
                     lyncClient.StateChanged -= new EventHandler<ClientStateChangedEventArgs>(Client_StateChanged);
+                    lyncClient.ClientDisconnected -= new EventHandler(m_lyncClient_ClientDisconnected);
                     lyncClient.ConversationManager.ConversationAdded -= new EventHandler<ConversationManagerEventArgs>(ConversationManager_ConversationAdded);
                     lyncClient.ConversationManager.ConversationRemoved -= new EventHandler<ConversationManagerEventArgs>(ConversationManager_ConversationRemoved);
                 }
@@ -402,7 +403,7 @@ namespace glocomSkypePlugin {
 
             string properties = string.Empty;
             try {
-                properties = string.Format(getContactNumbers(email));
+                properties = getContactNumbers(email);
             }
             catch (Exception exception) {
                 LogMessagesToFile("[getNumbersOfClickedContact func] " + exception.ToString());

@@ -41,6 +41,7 @@ namespace Tests {
             Person.SignIn();
             Main.initLyncClient();
             Main.setNotificationFunction(availabilities.Add);
+            Main.setSkypeStatusChangedEvent();
             Person.SetPresence(ContactAvailability.Busy, null);
             Person.SetPresence(ContactAvailability.Free, null);
             Assert.Equal(new[] { 6500, 3500 }, availabilities);
@@ -83,6 +84,8 @@ namespace Tests {
             Main.initLyncClient();
             Assert.Equal("https://example.com/ann.jpg\nWork Phone:+15551230001\nMobile Phone:+15551230002\n",
                 Main.getNumbersOfClickedContact("ann@example.com"));
+            Person.AddContact("bob@example.com", "https://example.com/photo?id={1}");
+            Assert.Equal("https://example.com/photo?id={1}\n", Main.getNumbersOfClickedContact("bob@example.com"));
         }
 
         [Fact]
@@ -100,8 +103,11 @@ namespace Tests {
             Assert.Equal("", Main.getCurrentLyncActivityId());
             Assert.Equal(0, Main.getNumberOfSkypeCalls());
             Person.SignOut();
-            Person.ExitClient();
             Assert.Empty(calls);
+            Main.initLyncClient();
+            Main.skypeClientLoggedIn(calls.Add);
+            Person.ExitClient();
+            Assert.Equal(new[] { 5555 }, calls);
         }
 
         [Fact]
