@@ -19,7 +19,7 @@ namespace glocomSkypePlugin {
 
         static LyncClient lyncClient = null;
         static ManualResetEvent lyncStatusChanged = new ManualResetEvent(false);
-        static int timeoutEvent = 2;
+        static int eventTimeout = 2;
 
         public static bool initLyncClient() {
             try {
@@ -29,17 +29,17 @@ namespace glocomSkypePlugin {
                 lyncClient = LyncClient.GetClient(false);
                 LogMessagesToFile("[initLyncClient] after call getClient()");
 
-                ClientState ls = ClientState.Invalid;
+                ClientState state = ClientState.Invalid;
                 if (lyncClient != null) {
                     // An Invalid state is treated the same as having no client, so lyncClient is
                     // null afterwards and the method returns false.
                     if (lyncClient.State == ClientState.Invalid)
                         lyncClient = null;
                     else
-                        ls = lyncClient.State;
+                        state = lyncClient.State;
                 }
 
-                if (ls != ClientState.Invalid) {
+                if (state != ClientState.Invalid) {
                     LogMessagesToFile("[initLyncClient] before set event handler for StateChanged.");
                     lyncClient.StateChanged += new EventHandler<ClientStateChangedEventArgs>(Client_StateChanged);
                     LogMessagesToFile("[initLyncClient] after set event handler for StateChanged.");
@@ -77,19 +77,19 @@ namespace glocomSkypePlugin {
         }
 
         public static int getCurrentAvailability() {
-            ContactAvailability ca = ContactAvailability.None;
+            ContactAvailability availability = ContactAvailability.None;
             try {
                 if (lyncClient != null && lyncClient.State == ClientState.SignedIn) {
                     // The returned int is the raw ContactAvailability value.
                     // ContactAvailability.None is returned when the client is not signed in or the
                     // read fails.
-                    ca = (ContactAvailability)lyncClient.Self.Contact.GetContactInformation(ContactInformationType.Availability);
+                    availability = (ContactAvailability)lyncClient.Self.Contact.GetContactInformation(ContactInformationType.Availability);
                 }
             }
             catch (Exception exception) {
                 LogMessagesToFile("[getCurrentAvailability func] " + exception.ToString());
             }
-            return (int)ca;
+            return (int)availability;
         }
 
         public static string GetCurrentLyncActivityId() {
@@ -221,10 +221,10 @@ namespace glocomSkypePlugin {
                     // state and is not satisfied by an earlier publish.
                     lyncStatusChanged.Reset(); // Set this to Reset before calling BeginPublishContactInformation
                     lyncClient.Self.BeginPublishContactInformation(publishLyncInformation, PublishContactInformationCallback, null);
-                    // WaitOne takes milliseconds, so this call blocks for at most timeoutEvent (2
+                    // WaitOne takes milliseconds, so this call blocks for at most eventTimeout (2
                     // ms) and then returns whether or not the publish has finished; the result of
                     // the publish is handled in PublishContactInformationCallback.
-                    lyncStatusChanged.WaitOne(timeoutEvent);
+                    lyncStatusChanged.WaitOne(eventTimeout);
                 }
             }
             catch (Exception exception) {
@@ -355,28 +355,27 @@ namespace glocomSkypePlugin {
 
                 // Fetch SIP & PSTN numbers
                 if (contactEndpoints != null) {
-                    foreach (object obj in contactEndpoints) {
-                        ContactEndpoint cnEdpt = (ContactEndpoint)obj;
-                        if (cnEdpt.Type == ContactEndpointType.Lync) {
-                            sipAddress = cnEdpt.Uri;
+                    foreach (ContactEndpoint endpoint in contactEndpoints) {
+                        if (endpoint.Type == ContactEndpointType.Lync) {
+                            sipAddress = endpoint.Uri;
                             // The "sip:" scheme prefix is stripped so that the bare address
                             // remains. If there are several Lync endpoints, the last one wins.
                             // sipAddress is not part of the returned text.
                             sipAddress = sipAddress.Replace("sip:", "");
                             sipAddress = sipAddress.Trim();
                         }
-                        else if (cnEdpt.Type == ContactEndpointType.WorkPhone || cnEdpt.Type == ContactEndpointType.HomePhone || cnEdpt.Type == ContactEndpointType.MobilePhone || cnEdpt.Type == ContactEndpointType.OtherPhone) {
-                            string pstnNumber = cnEdpt.Uri;
+                        else if (endpoint.Type == ContactEndpointType.WorkPhone || endpoint.Type == ContactEndpointType.HomePhone || endpoint.Type == ContactEndpointType.MobilePhone || endpoint.Type == ContactEndpointType.OtherPhone) {
+                            string pstnNumber = endpoint.Uri;
                             // The "tel:" scheme prefix is removed so that only the number is
                             // reported.
                             pstnNumber = pstnNumber.Replace("tel:", "");
                             pstnNumber = pstnNumber.Trim();
                             string phoneType = "";
-                            if (cnEdpt.Type == ContactEndpointType.WorkPhone)
+                            if (endpoint.Type == ContactEndpointType.WorkPhone)
                                 phoneType = "Work Phone";
-                            else if (cnEdpt.Type == ContactEndpointType.HomePhone)
+                            else if (endpoint.Type == ContactEndpointType.HomePhone)
                                 phoneType = "Home Phone";
-                            else if (cnEdpt.Type == ContactEndpointType.MobilePhone)
+                            else if (endpoint.Type == ContactEndpointType.MobilePhone)
                                 phoneType = "Mobile Phone";
                             else
                                 phoneType = "Other Phone";
@@ -413,10 +412,10 @@ namespace glocomSkypePlugin {
 
         public static void LogMessagesToFile(string str) {
             try {
-                String FilePath1 = System.Environment.ExpandEnvironmentVariables("%USERPROFILE%");
+                String userProfile = System.Environment.ExpandEnvironmentVariables("%USERPROFILE%");
                 // The log is appended under %USERPROFILE%\gloCOM3. If that folder does not exist,
                 // opening the file throws and the message is dropped.
-                using (System.IO.StreamWriter w = new System.IO.StreamWriter(FilePath1 + "\\gloCOM3\\skypeLog.txt", true)) {
+                using (System.IO.StreamWriter w = new System.IO.StreamWriter(userProfile + "\\gloCOM3\\skypeLog.txt", true)) {
                     string logLine = System.String.Format("{0:G}: {1}.", System.DateTime.Now, str);
                     w.WriteLine(logLine);
                 }
