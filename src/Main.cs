@@ -321,11 +321,10 @@ namespace glocomSkypePlugin {
         public static void ConversationManager_ConversationAdded(object sender, ConversationManagerEventArgs e) {
             // Each added conversation reports +1 and each removed one reports -1, so the receiver
             // keeps a running total from these deltas.
-            int cnt = 1;
             try {
                 // callNotification is set through getNumberOfActiveSkypeCalls. Until then this
                 // call throws, and the exception is only logged.
-                callNotification(cnt);
+                callNotification(1);
             }
             catch (Exception exception) {
                 LogMessagesToFile("[ConversationAdded] " + exception.ToString());
@@ -333,9 +332,8 @@ namespace glocomSkypePlugin {
         }
 
         public static void ConversationManager_ConversationRemoved(object sender, ConversationManagerEventArgs e) {
-            int cnt = -1;
             try {
-                callNotification(cnt);
+                callNotification(-1);
             }
             catch (Exception exception) {
                 LogMessagesToFile("[ConversationRemoved] " + exception.ToString());

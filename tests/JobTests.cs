@@ -6,7 +6,7 @@ using Microsoft.Lync.Model.Extensibility;
 using Xunit;
 
 namespace Tests {
-    // One test for each job in the order of the jobs list.
+    // One test for each thing the plug-in does.
     public class JobTests : ClientTest {
         [Fact]
         public void AttachesToTheRunningClient() {
